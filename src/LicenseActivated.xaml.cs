@@ -15,7 +15,6 @@ using Windows.ApplicationModel;
 using Windows.ApplicationModel.DataTransfer;
 using System.Net.Http;
 using System.Text.Json;
-using QuestPDF.Elements.Table;
 using Microsoft.UI.Xaml.Media;
 
 using Microsoft.UI.Xaml.Controls.Primitives;

@@ -125,7 +125,7 @@ namespace Timesheet_WinUI3
         }
         private static bool CheckLicense(string licenseFilePath, out int daysRemaining)
         {
-            string encryptedKey = LicenseKeyValidator.LoadEncryptedKeyFromFile(licenseFilePath);
+            string encryptedKey = LoadEncryptedKeyFromFile(licenseFilePath);
             string decryptedKey = String.Empty;
             bool isValid = LicenseRecoveryHelper.ValidateLicenseOwnership(encryptedKey, out decryptedKey);
             daysRemaining = LicenseKeyValidator.GetDaysRemaining(decryptedKey);

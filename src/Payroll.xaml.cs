@@ -3,7 +3,6 @@ using QuestPDF.Helpers;
 using Amazon.Runtime;
 using Amazon.S3;
 using Amazon.S3.Model;
-using TimesheetApp;
 using System.Globalization;
 using System.ComponentModel.Design;
 using System;
@@ -25,7 +24,6 @@ using System.Threading.Tasks;
 using System.Net.Http.Json;
 using System.Text.Json.Serialization;
 using System.Text.Json;
-using Timesheet_WinUI3.Tokens;
 using System.Threading.Channels;
 using System.Net.Mail;
 

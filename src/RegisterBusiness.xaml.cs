@@ -89,10 +89,10 @@ namespace Timesheet_WinUI3
                     else
                     {
                         // success => read company name from the content
-                        GetCompanyName.CompanyNameFromContent(ciContent);
+                        string cNameResult = GetCompanyName.CompanyNameFromContent(ciContent);
 
                         // Show new label or info
-                        searchInfo.Text = "SUCCESS! Company Information found: {cNameResult}";
+                        searchInfo.Text = $"SUCCESS! Company Information found: {cNameResult}";
                         searchButton.IsEnabled = true;
 
                         ZipProgress.Visibility = Visibility.Collapsed;
