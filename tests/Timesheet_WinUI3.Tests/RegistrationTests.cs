@@ -46,9 +46,15 @@ namespace Timesheet_WinUI3.Tests
                     NetworkStream stream = client.GetStream();
                     var head = new StringBuilder();
                     var buffer = new byte[4096];
-                    while (!head.ToString().Contains("\r\n\r\n"))
+                    int read = 1;
+                    while (read > 0 && !head.ToString().Contains("\r\n\r\n"))
                     {
-                        head.Append(Encoding.ASCII.GetString(buffer, 0, await stream.ReadAsync(buffer)));
+                        read = await stream.ReadAsync(buffer);
+                        head.Append(Encoding.ASCII.GetString(buffer, 0, read));
+                    }
+                    if (read == 0)
+                    {
+                        continue;
                     }
                     string url = head.ToString().Split(' ')[1];
                     Requests.Enqueue(url);
