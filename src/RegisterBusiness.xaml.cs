@@ -116,7 +116,7 @@ namespace Timesheet_WinUI3
             }
 
             // If the user clicks "Add this computer..."
-            if (searchButton.Content.ToString() == "Add this computer to your Business")
+            else if (searchButton.Content.ToString() == "Add this computer to your Business")
             {
                 // 3) store local cnamez.txt
                 Directory.CreateDirectory(tsFolderPath);
