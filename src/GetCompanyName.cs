@@ -28,6 +28,10 @@ namespace Timesheet_WinUI3
                 return string.Empty;
             }
 
+            // A name holding a comma is stored quoted, with any quote in it doubled
+            if (lines[1].StartsWith('"'))
+                return System.Text.RegularExpressions.Regex.Match(lines[1], "^\"((?:[^\"]|\"\")*)\"").Groups[1].Value.Replace("\"\"", "\"");
+
             string[] fields = lines[1].Split(',');
             return fields[0];
         }

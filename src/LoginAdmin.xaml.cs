@@ -82,20 +82,20 @@ namespace Timesheet_WinUI3
                 var parts = line.Split(',');
 
               
-               if (parts.Length >= 7) // Ensure there are enough columns
+               if (parts.Length >= 7 && // Ensure there are enough columns
+                   DateTime.TryParseExact(parts[6], "M/d/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime Datet))
                {
                  
                 
-                    DateTime Datet = DateTime.ParseExact(parts[6], "M/d/yyyy", CultureInfo.InvariantCulture);
 
                     double Pto = 0;
-                    double.TryParse(parts[4], out Pto);
+                    double.TryParse(parts[4], NumberStyles.Float, CultureInfo.InvariantCulture, out Pto);
                     double Sto = 0;
-                    double.TryParse(parts[5], out Sto);
+                    double.TryParse(parts[5], NumberStyles.Float, CultureInfo.InvariantCulture, out Sto);
                     double PaidTimeoff = 0;
-                    double.TryParse(parts[2], out PaidTimeoff);
+                    double.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out PaidTimeoff);
                     double SickTimeoff = 0;
-                    double.TryParse(parts[3], out SickTimeoff);
+                    double.TryParse(parts[3], NumberStyles.Float, CultureInfo.InvariantCulture, out SickTimeoff);
 
 
 
@@ -171,7 +171,7 @@ namespace Timesheet_WinUI3
            
         }
 
-        private async void SaveChanges()
+        private async Task<bool> SaveChanges()
         {
             string filename = EmployeeName.Text.Trim();
             string filePath = GetCompanyNameLocal.CompanyNameFromFile(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + "\\Timesheetlicensedata", "cnamez.txt"));
@@ -181,11 +181,11 @@ namespace Timesheet_WinUI3
             B2StorageService storageService = new B2StorageService();
             string content = await storageService.DownloadTextAsync(virtualPath);
             if (string.IsNullOrWhiteSpace(content))
-                return;
+                return false;
 
             var lines = content.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
             if (lines.Length == 0)
-                return;
+                return false;
             var lastLine = lines[lines.Length - 1]; // Get the last line
 
             var parts = lastLine.Split(',');
@@ -198,7 +198,7 @@ namespace Timesheet_WinUI3
                    
                parts[2] = PaidTimeOffTextBox.Text;
                parts[3] = SickTimeOffTextBox.Text;
-               parts[1] = PasswordBox.Text;
+               parts[1] = PasswordHasher.ForStorage(PasswordBox.Text, parts[1]);
                     
                parts[4] = "0";
                parts[5] = "0";
@@ -214,14 +214,16 @@ namespace Timesheet_WinUI3
                await LoadUserProfiles();
                LoadTodaysRecords();
 
-
+               return true;
            }
+           return false;
         }
 
-        private void SaveButton_Click(object sender, RoutedEventArgs e)
+        private async void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            SaveChanges();
-            ShowDialog("Success", "Saved Successfully.");
+            bool saved;
+            try { saved = await SaveChanges(); } catch (Exception) { saved = false; }
+            await ShowDialog(saved ? "Success" : "Error", saved ? "Saved Successfully." : "The changes could not be saved. Please try again.");
         }
 
         private void AdminButton_Click(object sender, RoutedEventArgs e)

@@ -197,9 +197,9 @@ namespace Timesheet_WinUI3
             {
                 csvData = await b2Service.DownloadTextAsync(virtualPath);
             }
-            catch
+            catch (Exception ex)
             {
-                StatusTextBlock.Text = "User profile not found. Please register.";
+                StatusTextBlock.Text = "Error: " + ex.Message;
                 return;
             }
 
@@ -214,7 +214,7 @@ namespace Timesheet_WinUI3
             
             if (profileFields.Length >= 2 &&
                 username.Equals(profileFields[0], StringComparison.OrdinalIgnoreCase) &&
-                password == profileFields[1])
+                PasswordHasher.Verify(password, profileFields[1]))
             {
                 StatusTextBlock.Text = "Login successful!";
                 // Next steps after login
@@ -282,7 +282,7 @@ namespace Timesheet_WinUI3
                 }
 
                 // Append the new user data row
-                string newRow = $"{newUsername},{newPassword},{paidTimeoff},{sickTimeoff},{NewPto},{NewSto},{Datet}";
+                string newRow = $"{newUsername},{PasswordHasher.Hash(newPassword)},{paidTimeoff},{sickTimeoff},{NewPto},{NewSto},{Datet}";
 
                 // Build final CSV content
                 // If existing data was empty, we create a fresh CSV with a header

@@ -272,6 +272,22 @@ namespace Timesheet_WinUI3
                 string ciContent = await b2.DownloadTextAsync(ciKey);
                 bool ciFileExists = !string.IsNullOrEmpty(ciContent);
 
+                // A registered Business is registered again only with its current Admin password
+                if (ciFileExists)
+                {
+                    string[] adminRows = (await b2.DownloadTextAsync(tslKey) ?? "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] adminFields = adminRows.Length > 1 ? adminRows[adminRows.Length - 1].Split(',') : Array.Empty<string>();
+                    if (adminFields.Length >= 2 && !PasswordHasher.Verify(newPassword, adminFields[1]))
+                    {
+                        registerButton.IsEnabled = true;
+                        ZipProgress.Visibility = Visibility.Collapsed;
+                        ZipProgress.IsActive = false;
+                        ZipError.Text = "This Business is already registered. Enter its current Admin password to register it again, or search for it to add this computer.";
+                        ZipError.Visibility = Visibility.Visible;
+                        return;
+                    }
+                }
+
                 if (!ciFileExists)
                 {
                     if (isUs)
@@ -279,10 +295,12 @@ namespace Timesheet_WinUI3
                     else
                         ciBuilder.AppendLine("CompanyName,CompanyAddress,CompanyEmail,RegisterDate");
                 }
+                // A value holding a comma or quote is quoted, so it stays one field
+                static string Field(string value) => value.Contains(',') || value.Contains('"') ? "\"" + value.Replace("\"", "\"\"") + "\"" : value;
                 if (isUs)
-                    ciBuilder.AppendLine($"{cName},{cAddress},{cityN},{stateN},{zCode},{emailA},{dateR}");
+                    ciBuilder.AppendLine($"{Field(cName)},{Field(cAddress)},{Field(cityN)},{Field(stateN)},{Field(zCode)},{Field(emailA)},{dateR}");
                 else
-                    ciBuilder.AppendLine($"{cName},{cAddress},{emailA},{dateR}");
+                    ciBuilder.AppendLine($"{Field(cName)},{Field(cAddress)},{Field(emailA)},{dateR}");
 
                 // Merge existing content if found
                 if (ciFileExists)
@@ -306,7 +324,7 @@ namespace Timesheet_WinUI3
                         tslBuilder.AppendLine("Username,Password,paidTimeoff,sickTimeoff,NewPto,NewSto,Datet");
                     }
                     // We always use "Admin" for the TSL user name
-                    tslBuilder.AppendLine($"{newUsername},{newPassword},{paidTimeoff},{sickTimeoff},{NewPto},{NewSto},{Datet}");
+                    tslBuilder.AppendLine($"{newUsername},{PasswordHasher.Hash(newPassword)},{paidTimeoff},{sickTimeoff},{NewPto},{NewSto},{Datet}");
 
                     // Merge if exists
                     if (tslExists)
@@ -338,9 +356,11 @@ namespace Timesheet_WinUI3
                 catch (Amazon.S3.AmazonS3Exception ex)
                     when (ex.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
+                    throw;
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
 
                 // 7) final QuestPDF
@@ -357,7 +377,11 @@ namespace Timesheet_WinUI3
             }
             catch (Exception ex)
             {
+                registerButton.IsEnabled = true;
+                ZipProgress.Visibility = Visibility.Collapsed;
+                ZipProgress.IsActive = false;
                 ZipError.Text = "Error: " + ex.Message;
+                ZipError.Visibility = Visibility.Visible;
             }
         }
 

@@ -23,6 +23,18 @@ namespace Timesheet_WinUI3.Tests
         }
     }
 
+    public class CompanyInformationTests
+    {
+        [Fact]
+        public void CompanyNameHoldingACommaComesBackWhole()
+        {
+            string ci = "CompanyName,CompanyAddress,CompanyEmail,RegisterDate\n" +
+                        "\"Acme, \"\"Best\"\" Inc.\",\"1 Main St, Suite 5\",office@acme.example,12/14/2026 9:00:00 AM\n";
+
+            Assert.Equal("Acme, \"Best\" Inc.", GetCompanyName.CompanyNameFromContent(ci));
+        }
+    }
+
     /// <summary>
     /// A proxy on 127.0.0.1 that answers each zip-code service's plain http request as the
     /// service would, from the answers a test sets.
