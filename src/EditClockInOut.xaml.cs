@@ -66,7 +66,7 @@ namespace Timesheet_WinUI3
                 double tWorked = 0;
                 if (p.Length > 2)
                 {
-                    double.TryParse(p[2], out tWorked);
+                    double.TryParse(p[2], NumberStyles.Float, CultureInfo.InvariantCulture, out tWorked);
                 }
                 records.Add(new CsvRecord
                 {
@@ -114,7 +114,7 @@ namespace Timesheet_WinUI3
             double hours = worked.Days * 24 + worked.Hours + Math.Round(worked.Minutes / 60d, 2);
             lines[row] = timeIn.ToString(TimeFormat, CultureInfo.InvariantCulture) + "," +
                          timeOut.ToString(TimeFormat, CultureInfo.InvariantCulture) + "," +
-                         hours.ToString("0.00");
+                         hours.ToString("0.00", CultureInfo.InvariantCulture);
 
             var s3service = new B2StorageService();
             await s3service.UploadTextAsync(string.Join("\n", lines) + "\n", TimesheetPath());

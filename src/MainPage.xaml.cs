@@ -75,7 +75,7 @@ namespace Timesheet_WinUI3
                         {
                             TimeIn = timeIn,
                             TimeOut = timeOut,
-                            TimeWorked = double.TryParse(fields[2], out double worked) ? worked : 0d
+                            TimeWorked = double.TryParse(fields[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double worked) ? worked : 0d
                         });
                     }
                     else
@@ -84,7 +84,7 @@ namespace Timesheet_WinUI3
                         {
                             TimeIn = timeIn,
                             TimeOut = null,
-                            TimeWorked = double.TryParse(fields[2], out double worked) ? worked : 0d
+                            TimeWorked = double.TryParse(fields[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double worked) ? worked : 0d
                         });
                     }
                 }
@@ -259,7 +259,7 @@ namespace Timesheet_WinUI3
                     double hours = worked.Days * 24 + worked.Hours + Math.Round(worked.Minutes / 60d, 2);
 
                     fields[1] = timeOut.ToString("M/d/yyyy hh:mm tt", CultureInfo.InvariantCulture);
-                    fields[2] = hours.ToString("0.00");
+                    fields[2] = hours.ToString("0.00", CultureInfo.InvariantCulture);
                     rows[lastSavedRowIndex] = string.Join(",", fields);
 
                     // The trailing newline lets the next clock-in append start on its own line.
@@ -327,6 +327,7 @@ namespace Timesheet_WinUI3
             }
             catch (Exception)
             {
+                await ShowDialog("Error", "The clock state could not be loaded from cloud storage.");
             }
         }
 

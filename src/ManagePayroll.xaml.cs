@@ -62,18 +62,19 @@ namespace Timesheet_WinUI3
             var lines = fileText.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
             AllRecordsTOMP.Clear();
             // Skip(1) drops the header row. Column 4 holds paid hours and column 5 sick hours, and
-            // an unreadable value counts as 0. Column 6 is the date, and ParseExact throws if it
-            // is not M/d/yyyy.
+            // an unreadable value counts as 0. Column 6 is the date, and a row that is shorter or
+            // whose date is not M/d/yyyy is skipped.
             foreach (var line in lines.Skip(1))
             {
                 var p = line.Split(',');
-                _ = double.TryParse(p[4], out double aa);
-                _ = double.TryParse(p[5], out double ab);
+                if (p.Length < 7 || !DateTime.TryParseExact(p[6], "M/d/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime datet)) continue;
+                _ = double.TryParse(p[4], NumberStyles.Float, CultureInfo.InvariantCulture, out double aa);
+                _ = double.TryParse(p[5], NumberStyles.Float, CultureInfo.InvariantCulture, out double ab);
                 AllRecordsTOMP.Add(new CsvTimeOffMPR
                 {
                     NewPto = aa,
                     NewSto = ab,
-                    Datet = DateTime.ParseExact(p[6], "M/d/yyyy", System.Globalization.CultureInfo.InvariantCulture)
+                    Datet = datet
                 });
             }
         }
@@ -106,8 +107,8 @@ namespace Timesheet_WinUI3
                         tOut = tOutParsed;
                     }
 
-                    // An unreadable hours field counts as 0.
-                    _ = double.TryParse(p[2], out double tWorked);
+                    // A missing or unreadable hours field counts as 0.
+                    _ = double.TryParse(p.Length > 2 ? p[2] : null, NumberStyles.Float, CultureInfo.InvariantCulture, out double tWorked);
 
                     AllRecordsMP.Add(new CsvRecordMPR
                     {

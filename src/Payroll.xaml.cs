@@ -146,18 +146,20 @@ namespace Timesheet_WinUI3
             {
                 // Fields are split on plain commas, so values must not contain commas. Each row
                 // needs at least seven fields: PTO hours in field 4, sick hours in field 5, and an
-                // M/d/yyyy date in field 6.
+                // M/d/yyyy date in field 6; a row without them is skipped.
                 var parts = line.Split(',');
+                if (parts.Length < 7 || !DateTime.TryParseExact(parts[6], "M/d/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime datet))
+                    continue;
                 double pto;
                 // An unparsable hours value leaves 0 rather than skipping the row.
-                double.TryParse(parts[4], out pto);
+                double.TryParse(parts[4], NumberStyles.Float, CultureInfo.InvariantCulture, out pto);
                 double sto;
-                double.TryParse(parts[5], out sto);
+                double.TryParse(parts[5], NumberStyles.Float, CultureInfo.InvariantCulture, out sto);
                 AllRecordsTO.Add(new CsvTimeOff
                 {
                     NewPto = pto,
                     NewSto = sto,
-                    Datet = DateTime.ParseExact(parts[6], "M/d/yyyy", CultureInfo.InvariantCulture)
+                    Datet = datet
                 });
             }
         }
@@ -196,7 +198,7 @@ namespace Timesheet_WinUI3
                         {
                             TimeIn = inTime,
                             TimeOut = outTime,
-                            TimeWorked = double.TryParse(parts[2], out tw) ? tw : 0
+                            TimeWorked = double.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out tw) ? tw : 0
                         });
                     }
                     else
@@ -206,7 +208,7 @@ namespace Timesheet_WinUI3
                         {
                             TimeIn = inTime,
                             TimeOut = null, // fine if TimeOut is nullable
-                            TimeWorked = double.TryParse(parts[2], out tw) ? tw : 0
+                            TimeWorked = double.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out tw) ? tw : 0
                         });
                     }
                 }

@@ -108,11 +108,17 @@ namespace Timesheet_WinUI3
                 var lastValue = lines[lines.Count - 1].Split(',');
                 if (double.TryParse(SickTime.Text, out double sickTimeValue))
                 {
-                    double.TryParse(lastValue[3], out double sickTimeOff);
-                    double.TryParse(lastValue[4], out double newSto);
+                    double.TryParse(lastValue[3], NumberStyles.Float, CultureInfo.InvariantCulture, out double sickTimeOff);
+                    double.TryParse(lastValue.Length > 4 ? lastValue[4] : null, NumberStyles.Float, CultureInfo.InvariantCulture, out double newSto);
                     string datet = lastValue[0];
                     string username = lastValue[1];
                     string password = lastValue[2];
+
+                    if (!double.IsFinite(sickTimeValue) || sickTimeValue < 0)
+                    {
+                        await ShowDialog("Error", "Time-off requested must be a valid number.");
+                        return;
+                    }
 
                     if (sickTimeValue > sickTimeOff)
                     {
@@ -122,15 +128,17 @@ namespace Timesheet_WinUI3
 
                     if (lastValue.Length >= 4)
                     {
+                        if (lastValue.Length < 7)
+                            Array.Resize(ref lastValue, 7);
                         double newSickTimeOff = sickTimeOff - sickTimeValue;
                         // rewrite the row
                         lastValue[0] = datet;
                         lastValue[1] = username;
                         lastValue[2] = password;
-                        lastValue[3] = newSickTimeOff.ToString();
+                        lastValue[3] = newSickTimeOff.ToString(CultureInfo.InvariantCulture);
 
                         lastValue[4] = "0"; // newSto
-                        lastValue[5] = sickTimeValue.ToString();
+                        lastValue[5] = sickTimeValue.ToString(CultureInfo.InvariantCulture);
                         lastValue[6] = DateTime.Now.ToString("M/d/yyyy", CultureInfo.InvariantCulture);
 
                         string newLine = string.Join(",", lastValue);

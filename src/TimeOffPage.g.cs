@@ -129,13 +129,13 @@ namespace Timesheet_WinUI3
             {
                 var columns = line.Split(',');
 
-                if (columns.Length >= 7)
+                if (columns.Length >= 7 &&
+                    DateTime.TryParseExact(columns[6], "M/d/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime parsedDate))
                 {
-                    DateTime parsedDate = DateTime.ParseExact(columns[6], "M/d/yyyy", CultureInfo.InvariantCulture);
-                    double.TryParse(columns[4], out double newPto);
-                    double.TryParse(columns[5], out double newSto);
-                    double.TryParse(columns[2], out double paidTimeoff);
-                    double.TryParse(columns[3], out double sickTimeoff);
+                    double.TryParse(columns[4], NumberStyles.Float, CultureInfo.InvariantCulture, out double newPto);
+                    double.TryParse(columns[5], NumberStyles.Float, CultureInfo.InvariantCulture, out double newSto);
+                    double.TryParse(columns[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double paidTimeoff);
+                    double.TryParse(columns[3], NumberStyles.Float, CultureInfo.InvariantCulture, out double sickTimeoff);
 
                     AllRecords.Add(new UserProfile()
                     {
@@ -191,7 +191,7 @@ namespace Timesheet_WinUI3
             }
         }
         // --- Core Logic Methods ---
-        private async void SaveChanges()
+        private async Task<bool> SaveChanges()
         {
 
             // Use the file path
@@ -206,21 +206,21 @@ namespace Timesheet_WinUI3
 
             string? csv = await storage.DownloadTextAsync(virtualPath);
             if (string.IsNullOrWhiteSpace(csv))
-                return;
+                return false;
 
             var rowz = csv.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
             if (rowz.Count == 0)
-                return;
+                return false;
 
             var lastRow = rowz[rowz.Count - 1].Split(',');
 
 
             if (lastRow.Length < 7)
-                return;
+                return false;
 
             lastRow[2] = PaidTimeOffTextBox.Text;
             lastRow[3] = SickTimeOffTextBox.Text;
-            lastRow[1] = PasswordBox.Text;
+            lastRow[1] = PasswordHasher.ForStorage(PasswordBox.Text, lastRow[1]);
             lastRow[4] = "0";
             lastRow[5] = "0";
             lastRow[6] = DateTime.Now.ToString("M/d/yyyy", CultureInfo.InvariantCulture);
@@ -234,15 +234,17 @@ namespace Timesheet_WinUI3
 
             await LoadUserProfiles();
             LoadTodaysRecords();
+            return true;
         }
 
-        private void SaveButton_Click(object sender, RoutedEventArgs e)
+        private async void SaveButton_Click(object sender, RoutedEventArgs e)
         {
             if (EmployeeName.Text == "Admin")
             { 
-                SaveChanges();
+                bool saved;
+                try { saved = await SaveChanges(); } catch (Exception) { saved = false; }
 
-                _ = ShowDialog("Success", "Saved Successfully.");
+                _ = ShowDialog(saved ? "Success" : "Error", saved ? "Saved Successfully." : "The changes could not be saved. Please try again.");
             }
             else
             {

@@ -5,6 +5,7 @@ using Microsoft.UI.Xaml.Navigation;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -105,8 +106,8 @@ namespace Timesheet_WinUI3
                 string[] parts = lines[lines.Count - 1].Split(new char[] { ',' });
                 if (double.TryParse(PaidTime.Text, out double PaidTimeOff))
                 {
-                    double.TryParse(parts[2], out double lp);
-                    double.TryParse(parts[5], out double lu);
+                    double.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double lp);
+                    double.TryParse(parts.Length > 5 ? parts[5] : null, NumberStyles.Float, CultureInfo.InvariantCulture, out double lu);
                     string Cy = parts[0];
                     string Py = parts[1];
                     string Ptype = parts[3];
@@ -125,13 +126,15 @@ namespace Timesheet_WinUI3
 
                     if (parts.Length >= 4)
                     {
+                        if (parts.Length < 7)
+                            Array.Resize(ref parts, 7);
                         double llp = lp - PaidTimeOff;
                         parts[0] = Cy;
                         parts[1] = Py;
                         parts[3] = Ptype;
-                        parts[2] = llp.ToString();
+                        parts[2] = llp.ToString(CultureInfo.InvariantCulture);
                         parts[5] = "0";
-                        parts[4] = PaidTimeOff.ToString();
+                        parts[4] = PaidTimeOff.ToString(CultureInfo.InvariantCulture);
                         parts[6] = DateTime.Now.ToString("M/d/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
                         string newLine = string.Join(",", parts);

@@ -17,12 +17,12 @@ namespace Timesheet_WinUI3
 
         private void EditMenu_ButtonClick(object sender, RoutedEventArgs e)
         {
-            Frame.Navigate(typeof(UserPage));
+            Frame.Navigate(typeof(UserPage), EmployeeName.Text);
         }
 
         private void ViewMenu_ButtonClick(object sender, RoutedEventArgs e)
         {
-            Frame.Navigate(typeof(ViewPage));
+            Frame.Navigate(typeof(ViewPage), EmployeeName.Text);
         }
 
         private void MainPage_ButtonClick(object sender, RoutedEventArgs e)
