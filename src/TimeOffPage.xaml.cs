@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -9,40 +11,21 @@ using Microsoft.UI.Xaml.Navigation;
 
 namespace Timesheet_WinUI3
 {
-    /// <summary>
-    /// TimeOffPage
-    /// </summary>
-    public sealed partial class TimeOffPage : global::Microsoft.UI.Xaml.Controls.Page
+    public sealed partial class TimeOffPage : Page
     {
+        public ObservableCollection<UserProfile> UserProfiles { get; } = new ObservableCollection<UserProfile>();
+
         /// <summary>
-        /// UserProfiles property
-        /// </summary>
-        public global::System.Collections.ObjectModel.ObservableCollection<UserProfile> UserProfiles
-        {
-            get;
-        } =
-            new global::System.Collections.ObjectModel.ObservableCollection<UserProfile>();
-                /// <summary>
         /// AllRecords: Stores all records loaded from the employee's time-off file
         /// </summary>
-        private System.Collections.Generic.List<UserProfile> AllRecords = new System.Collections.Generic.List<UserProfile>();
-
-            /// <summary>
-        /// Records shown in the list
-        /// </summary>
-        private System.Collections.ObjectModel.ObservableCollection<UserProfile> todaysRecordsObservable = new System.Collections.ObjectModel.ObservableCollection<UserProfile>();
+        private List<UserProfile> AllRecords = new List<UserProfile>();
 
         /// <summary>
-        /// Items
+        /// Records shown in the list
         /// </summary>
-        public global::System.Collections.ObjectModel.ObservableCollection<UserProfile>
-        Items
-        {
-            get;
-            set;
-        } =
-            new global::System.Collections.ObjectModel.ObservableCollection<UserProfile>
-            ();
+        private ObservableCollection<UserProfile> todaysRecordsObservable = new ObservableCollection<UserProfile>();
+
+        public ObservableCollection<UserProfile> Items { get; set; } = new ObservableCollection<UserProfile>();
 
         public TimeOffPage()
         {
@@ -90,7 +73,7 @@ namespace Timesheet_WinUI3
             string licenseFolder = Path.Combine(folder, "Timesheetlicensedata");
             string cnameFile = Path.Combine(licenseFolder, "cnamez.txt");
 
-            string cnamez = GetCompanyNameLocal.CompanyNameFromFile(cnameFile);
+            string companyName = GetCompanyNameLocal.CompanyNameFromFile(cnameFile);
 
             EmployeeName.Text = e.Parameter.ToString();
             await LoadUserProfiles();
@@ -99,7 +82,7 @@ namespace Timesheet_WinUI3
 
             // Get Company Name
             var storage = new B2StorageService();
-            string virtualPath = cnamez + "/Evrazo/Timesheetdata/ci/ci.csv";
+            string virtualPath = companyName + "/Evrazo/Timesheetdata/ci/ci.csv";
 
 
             string? csvContent = await storage.DownloadTextAsync(virtualPath);
@@ -112,11 +95,11 @@ namespace Timesheet_WinUI3
             string licenseFolder = Path.Combine(folder, "Timesheetlicensedata");
             string cnameFile = Path.Combine(licenseFolder, "cnamez.txt");
 
-            string cnamez = GetCompanyNameLocal.CompanyNameFromFile(cnameFile);
+            string companyName = GetCompanyNameLocal.CompanyNameFromFile(cnameFile);
 
 
             var storage = new B2StorageService();
-            string virtualPath = cnamez + "/Evrazo/Timesheetdata/tsl/" + EmployeeName.Text + ".csv";
+            string virtualPath = companyName + "/Evrazo/Timesheetdata/tsl/" + EmployeeName.Text + ".csv";
             string? csv = await storage.DownloadTextAsync(virtualPath);
             if (string.IsNullOrWhiteSpace(csv))
                 return;
@@ -157,19 +140,18 @@ namespace Timesheet_WinUI3
             lview.ItemsSource = todaysRecordsObservable;
         }
 
-        // --- General Data Loading/Refreshing Methods ---
-                private async Task LoadUserProfiles()
+        private async Task LoadUserProfiles()
         {
             // Use the file path
             string folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments);
             string licenseFolder = Path.Combine(folder, "Timesheetlicensedata");
             string cnameFile = Path.Combine(licenseFolder, "cnamez.txt");
 
-            string cnamez = GetCompanyNameLocal.CompanyNameFromFile(cnameFile);
+            string companyName = GetCompanyNameLocal.CompanyNameFromFile(cnameFile);
 
 
             var storage = new B2StorageService();
-            string virtualPath = cnamez + "/Evrazo/Timesheetdata/tsl/" + EmployeeName.Text + ".csv";
+            string virtualPath = companyName + "/Evrazo/Timesheetdata/tsl/" + EmployeeName.Text + ".csv";
             string? csv = await storage.DownloadTextAsync(virtualPath);
             if (string.IsNullOrWhiteSpace(csv))
                 return;
@@ -190,7 +172,6 @@ namespace Timesheet_WinUI3
                 }
             }
         }
-        // --- Core Logic Methods ---
         private async Task<bool> SaveChanges()
         {
 
@@ -200,19 +181,19 @@ namespace Timesheet_WinUI3
             string cnameFile = Path.Combine(licenseFolder, "cnamez.txt");
 
             var storage = new B2StorageService();
-            string cnamez = GetCompanyNameLocal.CompanyNameFromFile(cnameFile);
-            string virtualPath = cnamez + "/Evrazo/Timesheetdata/tsl/" + EmployeeName.Text + ".csv";
+            string companyName = GetCompanyNameLocal.CompanyNameFromFile(cnameFile);
+            string virtualPath = companyName + "/Evrazo/Timesheetdata/tsl/" + EmployeeName.Text + ".csv";
 
 
             string? csv = await storage.DownloadTextAsync(virtualPath);
             if (string.IsNullOrWhiteSpace(csv))
                 return false;
 
-            var rowz = csv.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            if (rowz.Count == 0)
+            var rows = csv.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            if (rows.Count == 0)
                 return false;
 
-            var lastRow = rowz[rowz.Count - 1].Split(',');
+            var lastRow = rows[rows.Count - 1].Split(',');
 
 
             if (lastRow.Length < 7)
@@ -226,9 +207,9 @@ namespace Timesheet_WinUI3
             lastRow[6] = DateTime.Now.ToString("M/d/yyyy", CultureInfo.InvariantCulture);
 
             string updatedLastRow = string.Join(",", lastRow);
-            rowz.Add(updatedLastRow);
+            rows.Add(updatedLastRow);
 
-            string updatedCsv = string.Join(Environment.NewLine, rowz) + Environment.NewLine;
+            string updatedCsv = string.Join(Environment.NewLine, rows) + Environment.NewLine;
 
             await storage.UploadTextAsync(updatedCsv, virtualPath);
 
