@@ -95,10 +95,10 @@ namespace Timesheet_WinUI3
         {
             // The employee name comes in as the navigation parameter. Each menu handler passes
             // EmployeeName.Text on, so the name carries across pages.
-            EmployeeName.Text = (e.Parameter).ToString();
-            string subcompanyname = GetCompanyNameLocal.CompanyNameFromFile(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\Timesheetlicensedata" + @"\cnamez.txt");
+            EmployeeName.Text = e.Parameter.ToString();
+            string companyName = GetCompanyNameLocal.CompanyNameFromFile(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\Timesheetlicensedata" + @"\cnamez.txt");
             B2StorageService b2Service = new B2StorageService();
-            string virtualPath = subcompanyname + "/Evrazo/Timesheetdata/ci/ci.csv";
+            string virtualPath = companyName + "/Evrazo/Timesheetdata/ci/ci.csv";
             string csvContent = await b2Service.DownloadTextAsync(virtualPath);
             CompanyName.Text = csvContent != null
                 ? GetCompanyName.CompanyNameFromContent(csvContent)
@@ -123,8 +123,8 @@ namespace Timesheet_WinUI3
             
             var b2Service = new B2StorageService();
             string programDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments); // public location
-            string folderPathcnamez = programDataPath + @"\Timesheetlicensedata";
-            string companyName = GetCompanyNameLocal.CompanyNameFromFile(folderPathcnamez + @"\cnamez.txt");
+            string licenseFolder = programDataPath + @"\Timesheetlicensedata";
+            string companyName = GetCompanyNameLocal.CompanyNameFromFile(licenseFolder + @"\cnamez.txt");
             string virtualPath = companyName + "/Evrazo/Timesheetdata/ts/" + EmployeeName.Text + ".csv";
             var records = (await LoadCsvFromB2Async(b2Service, virtualPath))
                 .Where(r => r.Date.Date >= startDate.Date && r.Date.Date <= endDate.Date)
@@ -138,7 +138,7 @@ namespace Timesheet_WinUI3
             }
 
             // The file name is fixed, so each report overwrites the previous one.
-            var saveFilePath = folderPathcnamez + @"\attendanceReport.pdf";
+            var saveFilePath = licenseFolder + @"\attendanceReport.pdf";
 
             new ReportDocument(records, EmployeeName.Text, startDate, endDate)
               .GeneratePdf(saveFilePath);

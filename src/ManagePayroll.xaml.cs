@@ -68,12 +68,12 @@ namespace Timesheet_WinUI3
             {
                 var p = line.Split(',');
                 if (p.Length < 7 || !DateTime.TryParseExact(p[6], "M/d/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime datet)) continue;
-                _ = double.TryParse(p[4], NumberStyles.Float, CultureInfo.InvariantCulture, out double aa);
-                _ = double.TryParse(p[5], NumberStyles.Float, CultureInfo.InvariantCulture, out double ab);
+                _ = double.TryParse(p[4], NumberStyles.Float, CultureInfo.InvariantCulture, out double paidHours);
+                _ = double.TryParse(p[5], NumberStyles.Float, CultureInfo.InvariantCulture, out double sickHours);
                 AllRecordsTOMP.Add(new CsvTimeOffMPR
                 {
-                    NewPto = aa,
-                    NewSto = ab,
+                    NewPto = paidHours,
+                    NewSto = sickHours,
                     Datet = datet
                 });
             }

@@ -72,8 +72,7 @@ namespace Timesheet_WinUI3
 
         private void ExitMenu_ButtonClick(object sender, RoutedEventArgs e)
         {
-            var ExitApp = Microsoft.UI.Xaml.Application.Current;
-            ExitApp.Exit();
+            Microsoft.UI.Xaml.Application.Current.Exit();
         }
 
         private void RequestSTOMenu_ButtonClick(object sender, RoutedEventArgs e)
@@ -110,10 +109,10 @@ namespace Timesheet_WinUI3
             LoadCsvP();
             LoadTimeoffs();
             var storageService = new B2StorageService();
-            var prefix = GetCompanyNameLocal.CompanyNameFromFile(@Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + "\\Timesheetlicensedata" + "\\cnamez.txt") + "/Evrazo/Timesheetdata/ci/ci.csv";
+            var virtualPath = GetCompanyNameLocal.CompanyNameFromFile(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + "\\Timesheetlicensedata" + "\\cnamez.txt") + "/Evrazo/Timesheetdata/ci/ci.csv";
 
 
-            var csvText = await storageService.DownloadTextAsync(prefix);
+            var csvText = await storageService.DownloadTextAsync(virtualPath);
             if (csvText != null)
             {
                 var companyName = GetCompanyName.CompanyNameFromContent(csvText);
@@ -128,10 +127,10 @@ namespace Timesheet_WinUI3
         private async void LoadTimeoffs()
         {
             var storageService = new B2StorageService();
-            var prefix = GetCompanyNameLocal.CompanyNameFromFile(@Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + "\\Timesheetlicensedata" + "\\cnamez.txt") + "/Evrazo/Timesheetdata/tsl/" + EmployeeName.Text + ".csv";
+            var virtualPath = GetCompanyNameLocal.CompanyNameFromFile(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + "\\Timesheetlicensedata" + "\\cnamez.txt") + "/Evrazo/Timesheetdata/tsl/" + EmployeeName.Text + ".csv";
 
 
-            var csvText = await storageService.DownloadTextAsync(prefix);
+            var csvText = await storageService.DownloadTextAsync(virtualPath);
 
             // An empty or missing file returns before Clear, so any records already loaded are
             // kept.
@@ -167,10 +166,10 @@ namespace Timesheet_WinUI3
         {
             var storageService = new B2StorageService();
         
-            var prefix = GetCompanyNameLocal.CompanyNameFromFile(@Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + "\\Timesheetlicensedata" + "\\cnamez.txt") + "/Evrazo/Timesheetdata/ts/" + EmployeeName.Text + ".csv";
+            var virtualPath = GetCompanyNameLocal.CompanyNameFromFile(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + "\\Timesheetlicensedata" + "\\cnamez.txt") + "/Evrazo/Timesheetdata/ts/" + EmployeeName.Text + ".csv";
 
 
-            var csvText = await storageService.DownloadTextAsync(prefix);
+            var csvText = await storageService.DownloadTextAsync(virtualPath);
 
             if (string.IsNullOrWhiteSpace(csvText))
                 return;

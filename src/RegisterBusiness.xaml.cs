@@ -62,16 +62,16 @@ namespace Timesheet_WinUI3
             // 1) Build local path
             string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
             string tsFolderPath = localAppData + @"\Timesheetlicensedata";
-            string companynzFilePath = tsFolderPath + @"\cnamez.txt";
+            string cNameFilePath = tsFolderPath + @"\cnamez.txt";
 
             // 2) Build final B2 key => "companyName_ZIP/Evrazo/Timesheetdata/ci/ci.csv"
             string sanitizedName = cName.Replace(" ", "_")
                                         .Replace("'", "_");
-            string companynz = sanitizedName + "_" + zCode;
+            string companyFolder = sanitizedName + "_" + zCode;
 
             // B2 path
             string internalPath = "Evrazo/Timesheetdata/ci/ci.csv";
-            string fullKey = $"{companynz}/{internalPath}";
+            string fullKey = $"{companyFolder}/{internalPath}";
 
             // 3) Instantiate B2 service
             var b2 = new B2StorageService();
@@ -120,7 +120,7 @@ namespace Timesheet_WinUI3
             {
                 // 3) store local cnamez.txt
                 Directory.CreateDirectory(tsFolderPath);
-                File.WriteAllText(companynzFilePath, companynz);
+                File.WriteAllText(cNameFilePath, companyFolder);
 
                 // 4) generating pdf
                 await SaveCompanyInfoToRealPdf(cName, zCode);
@@ -208,23 +208,23 @@ namespace Timesheet_WinUI3
             // 2) Build local path
             string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
             string tsFolderPath = localAppData + @"\Timesheetlicensedata";
-            string companynzFilePath = tsFolderPath + @"\cnamez.txt";
+            string cNameFilePath = tsFolderPath + @"\cnamez.txt";
 
             // 3) Construct final B2 key => "companyName_ZIP/Evrazo/Timesheetdata/ci/ci.csv"
             string sanitizedName = cName.Replace(" ", "_")
                                         .Replace("'", "_");
-            string companynz = sanitizedName + "_" + zCode;
+            string companyFolder = sanitizedName + "_" + zCode;
 
             // B2-based path
             string ciInternalPath = "Evrazo/Timesheetdata/ci/ci.csv";
             string tslInternalPath = "Evrazo/Timesheetdata/tsl/Admin.csv";
             string tsInternalPath = "Evrazo/Timesheetdata/ts/Admin.csv";
 
-            string ciKey = $"{companynz}/{ciInternalPath}";
+            string ciKey = $"{companyFolder}/{ciInternalPath}";
 
-            string tslKey = $"{companynz}/{tslInternalPath}";
+            string tslKey = $"{companyFolder}/{tslInternalPath}";
 
-            string tsKey = $"{companynz}/{tsInternalPath}";
+            string tsKey = $"{companyFolder}/{tsInternalPath}";
 
             // Validate
             if (!EmailValidator.IsValidEmail(emailA))
@@ -348,7 +348,7 @@ namespace Timesheet_WinUI3
 
                     // 6) store local cnamez.txt
                     Directory.CreateDirectory(tsFolderPath);
-                    File.WriteAllText(companynzFilePath, companynz);
+                    File.WriteAllText(cNameFilePath, companyFolder);
 
                     ZipError.Text = "Registration successful!";
                     ZipError.Visibility = Visibility.Visible;
@@ -513,8 +513,8 @@ namespace Timesheet_WinUI3
                 if (result != null)
                 {
                     // Found
-                    CityBox.Text = result.Value.Item1;
-                    StateBox.Text = result.Value.Item2;
+                    CityBox.Text = result.Value.City;
+                    StateBox.Text = result.Value.State;
                     ZipError.Visibility = Visibility.Collapsed;
                 }
                 else

@@ -46,9 +46,9 @@ namespace Timesheet_WinUI3
         public async void LoadCsvST()
         {
             var b2Service = new B2StorageService();
-            var companynamesst = GetCompanyNameLocal.CompanyNameFromFile(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\Timesheetlicensedata" + @"\cnamez.txt");
+            var companyName = GetCompanyNameLocal.CompanyNameFromFile(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\Timesheetlicensedata" + @"\cnamez.txt");
 
-            string virtualPath = companynamesst + "/Evrazo/Timesheetdata/tsl/" + EmployeeName.Text + ".csv";
+            string virtualPath = companyName + "/Evrazo/Timesheetdata/tsl/" + EmployeeName.Text + ".csv";
             string csvContent = await b2Service.DownloadTextAsync(virtualPath);
             if (string.IsNullOrWhiteSpace(csvContent)) return;
 
@@ -81,9 +81,9 @@ namespace Timesheet_WinUI3
             LoadCsvST();
 
             var b2Service = new B2StorageService();
-            var companynamesst = GetCompanyNameLocal.CompanyNameFromFile(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\Timesheetlicensedata" + @"\cnamez.txt");
+            var companyName = GetCompanyNameLocal.CompanyNameFromFile(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\Timesheetlicensedata" + @"\cnamez.txt");
 
-            string virtualPathCI = companynamesst + "/Evrazo/Timesheetdata/ci/ci.csv";
+            string virtualPathCI = companyName + "/Evrazo/Timesheetdata/ci/ci.csv";
             string csvContentCI = await b2Service.DownloadTextAsync(virtualPathCI);
             CompanyName.Text = csvContentCI != null ? GetCompanyName.CompanyNameFromContent(csvContentCI) : "Company not found";
         }
@@ -91,9 +91,9 @@ namespace Timesheet_WinUI3
         private async void Save_ButtonClick(object sender, RoutedEventArgs e)
         {
             var b2Service = new B2StorageService();
-            var companynames = GetCompanyNameLocal.CompanyNameFromFile(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\Timesheetlicensedata" + @"\cnamez.txt");
+            var companyName = GetCompanyNameLocal.CompanyNameFromFile(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\Timesheetlicensedata" + @"\cnamez.txt");
 
-            string virtualPath = companynames + "/Evrazo/Timesheetdata/tsl/" + EmployeeName.Text + ".csv";
+            string virtualPath = companyName + "/Evrazo/Timesheetdata/tsl/" + EmployeeName.Text + ".csv";
             string csvContent = await b2Service.DownloadTextAsync(virtualPath);
 
             if (string.IsNullOrWhiteSpace(csvContent))
@@ -109,10 +109,6 @@ namespace Timesheet_WinUI3
                 if (double.TryParse(SickTime.Text, out double sickTimeValue))
                 {
                     double.TryParse(lastValue[3], NumberStyles.Float, CultureInfo.InvariantCulture, out double sickTimeOff);
-                    double.TryParse(lastValue.Length > 4 ? lastValue[4] : null, NumberStyles.Float, CultureInfo.InvariantCulture, out double newSto);
-                    string datet = lastValue[0];
-                    string username = lastValue[1];
-                    string password = lastValue[2];
 
                     if (!double.IsFinite(sickTimeValue) || sickTimeValue < 0)
                     {
@@ -132,9 +128,6 @@ namespace Timesheet_WinUI3
                             Array.Resize(ref lastValue, 7);
                         double newSickTimeOff = sickTimeOff - sickTimeValue;
                         // rewrite the row
-                        lastValue[0] = datet;
-                        lastValue[1] = username;
-                        lastValue[2] = password;
                         lastValue[3] = newSickTimeOff.ToString(CultureInfo.InvariantCulture);
 
                         lastValue[4] = "0"; // newSto

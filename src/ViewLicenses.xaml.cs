@@ -24,7 +24,6 @@ namespace Timesheet_WinUI3
     public sealed partial class ViewLicenses : Page
     {
 
-        int dR;
         public ObservableCollection<lRecord> AllRecords { get; set; } = new ObservableCollection<lRecord>();
         
         /// <summary>
@@ -62,11 +61,11 @@ namespace Timesheet_WinUI3
 
         private async Task LoadLiAsync()
         {
-            string fileName = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
+            string commonDocs = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
 
             var b2Service = new B2StorageService();
 
-            string fileUrl = GetCompanyNameLocal.CompanyNameFromFile(fileName + "\\Timesheetlicensedata" + "\\cnamez.txt") + @"/Evrazo/Timesheetdata/ci/li.csv";
+            string fileUrl = GetCompanyNameLocal.CompanyNameFromFile(commonDocs + "\\Timesheetlicensedata" + "\\cnamez.txt") + @"/Evrazo/Timesheetdata/ci/li.csv";
             string fileContent = await b2Service.DownloadTextAsync(fileUrl);
             // On null or empty content the list keeps its earlier records.
             if (!string.IsNullOrEmpty(fileContent))

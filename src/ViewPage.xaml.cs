@@ -88,10 +88,10 @@ namespace Timesheet_WinUI3
 
         private async void Save_ButtonClick(object sender, RoutedEventArgs e)
         {
-            B2StorageService storageService2 = new B2StorageService();
+            B2StorageService storageService = new B2StorageService();
             string companyName = GetCompanyNameLocal.CompanyNameFromFile(Path.Combine((Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + "\\Timesheetlicensedata"), "cnamez.txt"));
             string virtualPathTSL = companyName + "/Evrazo/Timesheetdata/tsl/" + EmployeeName.Text + ".csv";
-            string content = await storageService2.DownloadTextAsync(virtualPathTSL);
+            string content = await storageService.DownloadTextAsync(virtualPathTSL);
 
             //update tsl
             if (string.IsNullOrWhiteSpace(content))
@@ -106,11 +106,7 @@ namespace Timesheet_WinUI3
                 string[] parts = lines[lines.Count - 1].Split(new char[] { ',' });
                 if (double.TryParse(PaidTime.Text, out double PaidTimeOff))
                 {
-                    double.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double lp);
-                    double.TryParse(parts.Length > 5 ? parts[5] : null, NumberStyles.Float, CultureInfo.InvariantCulture, out double lu);
-                    string Cy = parts[0];
-                    string Py = parts[1];
-                    string Ptype = parts[3];
+                    double.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double paidBalance);
 
                     if (!double.IsFinite(PaidTimeOff) || PaidTimeOff < 0)
                     {
@@ -118,7 +114,7 @@ namespace Timesheet_WinUI3
                         return;
                     }
 
-                    if (PaidTimeOff > lp)
+                    if (PaidTimeOff > paidBalance)
                     {
                         await ShowDialog("Error", $"Time-off requested is more than Paid Time-Off Balance");
                         return;
@@ -128,11 +124,8 @@ namespace Timesheet_WinUI3
                     {
                         if (parts.Length < 7)
                             Array.Resize(ref parts, 7);
-                        double llp = lp - PaidTimeOff;
-                        parts[0] = Cy;
-                        parts[1] = Py;
-                        parts[3] = Ptype;
-                        parts[2] = llp.ToString(CultureInfo.InvariantCulture);
+                        double newPaidBalance = paidBalance - PaidTimeOff;
+                        parts[2] = newPaidBalance.ToString(CultureInfo.InvariantCulture);
                         parts[5] = "0";
                         parts[4] = PaidTimeOff.ToString(CultureInfo.InvariantCulture);
                         parts[6] = DateTime.Now.ToString("M/d/yyyy", System.Globalization.CultureInfo.InvariantCulture);
@@ -140,7 +133,7 @@ namespace Timesheet_WinUI3
                         string newLine = string.Join(",", parts);
                         lines.Add(newLine);
                         string updatedCsvContent = string.Join(Environment.NewLine, lines) + Environment.NewLine;
-                        await storageService2.UploadTextAsync(updatedCsvContent, virtualPathTSL);
+                        await storageService.UploadTextAsync(updatedCsvContent, virtualPathTSL);
                         await ShowDialog("Success", $"Success: Time-off request approved!");
                         LoadCsvTO();
                         PaidTime.Text = "0";
