@@ -174,9 +174,9 @@ namespace Timesheet_WinUI3
         private async Task<bool> SaveChanges()
         {
             string filename = EmployeeName.Text.Trim();
-            string filePath = GetCompanyNameLocal.CompanyNameFromFile(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + "\\Timesheetlicensedata", "cnamez.txt"));
+            string companyName = GetCompanyNameLocal.CompanyNameFromFile(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + "\\Timesheetlicensedata", "cnamez.txt"));
 
-            string virtualPath = filePath + "/Evrazo/Timesheetdata/tsl/" + filename + ".csv";
+            string virtualPath = companyName + "/Evrazo/Timesheetdata/tsl/" + filename + ".csv";
 
             B2StorageService storageService = new B2StorageService();
             string content = await storageService.DownloadTextAsync(virtualPath);
